@@ -16,7 +16,7 @@ namespace Privozo.IO
     public class StorageIOCsv : StorageIO
     {
         /// <summary>
-        /// Set by CheckAndSetDirectoryName and always ends with a backslash. Must be set before
+        /// Set by CheckAndSetDirectoryName and always ends with the directory separator. Must be set before
         /// SaveTable or LoadTable build a path.
         /// </summary>
         private string m_szDirectory;
@@ -65,13 +65,13 @@ namespace Privozo.IO
             }
 
             // File paths are built by plain concatenation, so the trailing separator is required.
-            if (szStorageName.EndsWith("\\"))
+            if (szStorageName.EndsWith(Path.DirectorySeparatorChar))
             {
                 m_szDirectory = szStorageName;
             }
             else
             {
-                m_szDirectory = szStorageName + "\\";
+                m_szDirectory = szStorageName + Path.DirectorySeparatorChar;
             }
         }
 

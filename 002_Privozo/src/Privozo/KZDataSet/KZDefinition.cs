@@ -68,7 +68,7 @@ namespace Privozo.KZDataSet
         /// <summary>テーブル デフォルト値</summary>
         public readonly object DefaultValue;
 
-        public DEFCOLUMN(Type type, string szName, object objDefault)
+        public DEFCOLUMN(Type type, string szName, object objDefault = null)
         {
             szColumnName = szName;
             DataType = type;

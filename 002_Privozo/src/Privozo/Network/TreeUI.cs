@@ -53,7 +53,7 @@ namespace Privozo.Network
 				new BarSymbol(lsym, lcol, csym, ccol, rsym, rcol),
 			};
 		}
-		public SymbolSet(BarSymbol[] symbols)
+		public SymbolSet(params BarSymbol[] symbols)
 		{
 			// Only the first three entries are copied. The input needs at least three, and any
 			// extra entries are ignored.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using Constraint = Privozo.Network.Constraint;
 using Privozo.DataType;
 using Privozo.Network;
 using ZalriTra.KzTools.Properties;

@@ -2260,15 +2260,15 @@ public class KZCommand
 
         // set node attributes related to resource ability
         NODEPOSITION pos = default;
-        var node = FirstNode(root, -1, ref pos);
-        while (node != null)
+        var resNode = FirstNode(root, -1, ref pos);
+        while (resNode != null)
         {
-            node.S_STATUS &=
+            resNode.S_STATUS &=
                 ~(Network.NODESTATUS.WBSINFO_FORBID_SELF_PROPERTY |
                   Network.NODESTATUS.WBSINFO_PERMIT_SELF_PROPERTY |
                   Network.NODESTATUS.WBSINFO_FORBID_DESCENDANT_PROPERTY |
                   Network.NODESTATUS.WBSINFO_PERMIT_DESCENDANT_PROPERTY);
-            node = NextNode(ref pos);
+            resNode = NextNode(ref pos);
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using Constraint = Privozo.Network.Constraint;
 using Privozo.DataType;
 using Privozo.Network;
 
@@ -227,7 +228,7 @@ public class DataSetToNetwork
             if (mapOBJIDToActivityBar.ContainsKey(storedObjidR) || mapOBJIDToResourceBar.ContainsKey(storedObjidR)) continue;
 
             ActivityBar ab = mapOBJIDToActivityBar[storedObjidA];
-            ResourceBar rb = ab.InsertResourceBar();
+            ResourceBar rb = ab.InsertResourceBar(-1);
             // The bar is inserted under its activity before converting; if conversion fails it is
             // taken out again so no half-built bar stays attached.
             if (rb.ConvertFrom(aRow, mapOBJIDToActivityBar, mapOBJIDToResourceBar))

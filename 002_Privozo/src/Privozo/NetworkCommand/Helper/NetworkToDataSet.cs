@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Privozo.DataType;
 using Privozo.Network;
-using KZCommand;
 
 namespace Privozo.NetworkCommand.Helper
 {
@@ -74,7 +73,7 @@ namespace Privozo.NetworkCommand.Helper
             }
 
             // trees
-            NODEPOSITION pos = new NODEPOSITION();
+            KZCommand.NODEPOSITION pos = new KZCommand.NODEPOSITION();
             // Position i in each of the three name arrays must match doc.RootNodes[i], so
             // RootNodes needs at least eight entries.
             string[] arrTreeTables = new string[] { "A_TREER", "A_TREE1", "A_TREE2", "A_TREE3", "A_TREE4", "A_TREE5", "A_TREE6", "A_TREEMS" };
@@ -82,7 +81,7 @@ namespace Privozo.NetworkCommand.Helper
             {
                 tbl = doc.KZDataSet.Tables[arrTreeTables[i]];
                 tbl.Clear();
-                var node = KZCommand.KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
+                var node = KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
                 while (node != null)
                 {
                     row = tbl.NewRow();
@@ -102,7 +101,7 @@ namespace Privozo.NetworkCommand.Helper
                     KZConvert.ToDB(row, "S_EXPAND_TREE", node.S_EXPAND_TREE);
                     tbl.Rows.Add(row);
 
-                    node = KZCommand.KZCommand.NextNode(ref pos);
+                    node = KZCommand.NextNode(ref pos);
                 }
             }
 
@@ -112,7 +111,7 @@ namespace Privozo.NetworkCommand.Helper
             {
                 tbl = doc.KZDataSet.Tables[arrNodeTables[i]];
                 tbl.Clear();
-                var node = KZCommand.KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
+                var node = KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
                 while (node != null)
                 {
                     row = tbl.NewRow();
@@ -126,7 +125,7 @@ namespace Privozo.NetworkCommand.Helper
                     }
                     tbl.Rows.Add(row);
 
-                    node = KZCommand.KZCommand.NextNode(ref pos);
+                    node = KZCommand.NextNode(ref pos);
                 }
             }
 
@@ -136,7 +135,7 @@ namespace Privozo.NetworkCommand.Helper
             {
                 tbl = doc.KZDataSet.Tables[arrRelTables[i]];
                 tbl.Clear();
-                var node = KZCommand.KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
+                var node = KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
                 while (node != null)
                 {
                     // This writes one row per attached bar. A node with no bars adds nothing, and
@@ -149,7 +148,7 @@ namespace Privozo.NetworkCommand.Helper
                         tbl.Rows.Add(row);
                     }
 
-                    node = KZCommand.KZCommand.NextNode(ref pos);
+                    node = KZCommand.NextNode(ref pos);
                 }
             }
 
@@ -273,18 +272,18 @@ namespace Privozo.NetworkCommand.Helper
         {
             Dictionary<UPString, KzTreeNode> allNodeIds = new Dictionary<UPString, KzTreeNode>();
             KzTreeNode node;
-            NODEPOSITION pos = new NODEPOSITION();
+            KZCommand.NODEPOSITION pos = new KZCommand.NODEPOSITION();
 
             // reset empty S_STORED_NODEID to null and store the exisiting non-empty ones
             if (bResetAllNODEIDs)
             {
                 foreach (var root in doc.RootNodes)
                 {
-                    node = KZCommand.KZCommand.FirstNode(root, -1, ref pos);
+                    node = KZCommand.FirstNode(root, -1, ref pos);
                     while (node != null)
                     {
                         node.S_STORED_NODEID = null;
-                        node = KZCommand.KZCommand.NextNode(ref pos);
+                        node = KZCommand.NextNode(ref pos);
                     }
                 }
             }
@@ -292,7 +291,7 @@ namespace Privozo.NetworkCommand.Helper
             {
                 foreach (var root in doc.RootNodes)
                 {
-                    node = KZCommand.KZCommand.FirstNode(root, -1, ref pos);
+                    node = KZCommand.FirstNode(root, -1, ref pos);
                     while (node != null)
                     {
                         if (node.S_STORED_NODEID != null)
@@ -316,7 +315,7 @@ namespace Privozo.NetworkCommand.Helper
                             }
                         }
 
-                        node = KZCommand.KZCommand.NextNode(ref pos);
+                        node = KZCommand.NextNode(ref pos);
                     }
                 }
             }
@@ -327,7 +326,7 @@ namespace Privozo.NetworkCommand.Helper
             // Nodes are numbered tree by tree in that order.
             for (int i = 0; i <= 7; i++)
             {
-                node = KZCommand.KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
+                node = KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
                 while (node != null)
                 {
                     if (node.S_STORED_NODEID == null)
@@ -340,7 +339,7 @@ namespace Privozo.NetworkCommand.Helper
                         allNodeIds.Add(node.S_STORED_NODEID, node);
                     }
 
-                    node = KZCommand.KZCommand.NextNode(ref pos);
+                    node = KZCommand.NextNode(ref pos);
                 }
             }
         }

@@ -8,12 +8,15 @@ namespace Privozo.Network {
     /// backed by ulong. PRIVATE2 is the top bit and would not fit in long, and every member from
     /// NOTE7 upwards needs more than 32 bits. Every bit except 0x01 is already taken, so a new
     /// member can only use 0x01 or share a bit. A shared bit would make HasFlag report both members
-    /// whenever either one is set. No member has the value 0, so an empty selection prints as "0"
-    /// from ToString. The twenty notes take consecutive bits from 0x4000000 to 0x200000000000, and
+    /// whenever either one is set. NONE (0) is the empty selection. The twenty notes take consecutive bits from 0x4000000 to 0x200000000000, and
     /// WBS1 to WBS6 follow R, from 0x800000000000 to 0x10000000000000.
     /// </summary>
     [Flags]
-    public enum FiealdTypeA : ulong {
+    public enum FieldTypeA : ulong {
+        /// <summary>
+        /// なし
+        /// </summary>
+        NONE = 0,
         /// <summary>
         /// 工種コード
         /// </summary>
