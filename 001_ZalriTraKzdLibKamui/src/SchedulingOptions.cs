@@ -75,10 +75,8 @@ namespace ZalriTra.KzdLib.Kamui
                 using (var writer = new StreamWriter(ms, System.Text.Encoding.UTF8))
                 {
                     Serialize(writer);
+                    writer.Flush();
 
-                    // The bytes are read while the writer is still open. Without an explicit
-                    // Flush, buffered text may not yet be in the stream, and this can return an
-                    // empty or cut-off string.
                     return System.Text.Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
