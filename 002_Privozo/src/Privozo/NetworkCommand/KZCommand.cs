@@ -2359,7 +2359,8 @@ public class KZCommand
             n => !(IsUnsortedGroupNode(n, true)),
             (n, agg) =>
             {
-                if (agg != null)
+                // The root is no stored node, so a group bar there could not be saved.
+                if (agg != null && n.Parent != null)
                 {
                     var gABar = n.AbstractBars
                                     .OfType<Privozo.Network.ActivityBar>()
