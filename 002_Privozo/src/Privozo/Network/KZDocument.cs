@@ -656,10 +656,10 @@ namespace Privozo.Network
             }
         }
 
-        public List<ZalriTra.KzTools.Document.Ohide> GetOhides() {
+        public List<Ohide> GetOhides() {
             return
                 (from row in GetTableRows("A_OHIDE").OrderBy(row => row["RN"])
-                select new ZalriTra.KzTools.Document.Ohide {
+                select new Ohide {
                     Key = Convert.ToString(row["NAME"]),
                     Value = Convert.ToString(row["DES"]),
                 })
