@@ -39,10 +39,10 @@ namespace Privozo.Network
         /// <summary>稼働パターンごとのカレンダーを取得する</summary>
         public Dictionary<int, Calendar> Calendars {
             // Calendars are built on first access and cached. Later changes to A_WPNDEF or A_WPN
-            // are not seen until calendars_ is cleared.
+            // are not seen until calendars_ is cleared (KZCommand.ClearDocument does so).
             get { return calendars_ ?? (calendars_ = LoadCalendars()); }
         }
-        Dictionary<int, Calendar> calendars_;
+        internal Dictionary<int, Calendar> calendars_;
 
         /// <summary>
         /// 工程バーや拘束を生成するための工場

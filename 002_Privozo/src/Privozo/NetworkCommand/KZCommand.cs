@@ -1283,7 +1283,7 @@ public class KZCommand
         foreach (DataRow rowDef in docDst.KZDataSet.Tables["A_WPNDEF"].Rows)
         {
             KZConvert.To(out iValue, rowDef["WNUM"]);
-            if (iValue != 0 && !wpnsExist.ContainsKey(iValue))
+            if (!wpnsExist.ContainsKey(iValue))
                 wpnsExist.Add(iValue, true);
         }
 
@@ -1539,6 +1539,7 @@ public class KZCommand
         foreach (var node in m_doc.RootNodes) node.ClearNodes();
         m_doc.ActiveTreeId = Privozo.Network.TreeId.Tree1;
         m_doc.DefaultWorkPattern = 0;
+        m_doc.calendars_ = null;
     }
 
     public Privozo.Network.KZDocument CloneDocument()
