@@ -1209,7 +1209,7 @@ public class KZCommand
                 while (nodeRoot.Nodes[1].Nodes.Count > 0)
                 {
                     nodeCurrent = nodeRoot.Nodes[1].Nodes[0];
-                    nodeRoot.Nodes[1].Nodes.Remove(nodeCurrent);
+                    nodeRoot.Nodes[1].RemoveNode(nodeCurrent);
                     nodeUnsortedGroup.AddNode(nodeCurrent);
                 }
             }
@@ -2583,8 +2583,6 @@ public class KZCommand
         if (!pos.nodeCurrent.IsFirstNode)
         {
             pos.nodeCurrent = pos.nodeCurrent.PrevNode;
-            // The depth is never lowered when stepping back to a parent, so a bounded iMaxDepth
-            // can descend less deeply on later steps.
             while (pos.nodeCurrent.HasChild && (pos.iDepth < pos.iMaxDepth || pos.iMaxDepth < 0))
             {
                 pos.nodeCurrent = pos.nodeCurrent.LastNode;
@@ -2605,6 +2603,7 @@ public class KZCommand
             return null;
         }
         pos.nodeCurrent = pos.nodeCurrent.Parent;
+        --pos.iDepth;
         return pos.nodeCurrent;
     }
 
