@@ -5,12 +5,12 @@ namespace Privozo.DataType
     /// removed and every other character is uppercased. Equality, hashing and ordering all use that
     /// form, so "ab c" and "ABC" are equal.
     /// </summary>
-    public sealed class UPString : IComparable<UPString>
+    public sealed class UPString : IComparable<UPString>, System.Xml.Serialization.IXmlSerializable
     {
         public static readonly UPString Empty = new();
         #region	Main Method
 
-        private readonly string value;
+        private string value;
         public UPString()
         {
             value = "";
@@ -92,5 +92,9 @@ namespace Privozo.DataType
         {
             return ToString().CompareTo(other.ToString());
         }
+        // DataSet.WriteXml / ReadXml (StorageIOXml) store a UPString column through these three.
+        System.Xml.Schema.XmlSchema? System.Xml.Serialization.IXmlSerializable.GetSchema() => null;
+        void System.Xml.Serialization.IXmlSerializable.ReadXml(System.Xml.XmlReader reader) => value = ConvToUPString(reader.ReadElementContentAsString());
+        void System.Xml.Serialization.IXmlSerializable.WriteXml(System.Xml.XmlWriter writer) => writer.WriteString(value);
     }
 }

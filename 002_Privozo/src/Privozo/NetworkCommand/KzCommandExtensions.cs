@@ -59,7 +59,7 @@ namespace Privozo.NetworkCommand
         /// <param name="path">保存先のパスを指定します</param>
         public static void SaveDocumentTo(this KZCommand kzCommand, string path, bool adjustEditSpan = false, bool resetObjId = false, bool resetNodeId = false, bool copyNodeNameToGroupBar = false)
         {
-            kzCommand.SaveDocument2(Privozo.IO.StorageIOFactory.GetStorageIO(path), path, adjustEditSpan, resetObjId, resetNodeId, copyNodeNameToGroupBar);
+            kzCommand.SaveDocument2(Privozo.IO.StorageIOFactory.GetStorageIO(path, Privozo.IO.StorageIOFactory.GetDefaultEncoding()), path, adjustEditSpan, resetObjId, resetNodeId, copyNodeNameToGroupBar);
         }
 
         /// <summary>
