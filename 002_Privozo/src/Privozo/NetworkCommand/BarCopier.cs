@@ -661,7 +661,11 @@ namespace Privozo.NetworkCommand
             else
             {
                 // An ordinary bar keeps each tree node that was mapped, moved to the destination
-                // tree ID for that source tree; unmapped trees are cleared.
+                // tree ID for that source tree; unmapped trees are cleared. The source nodes are
+                // read first, because a tree mapped onto another overwrites that tree's node.
+                KzTreeNode[] nodesSrc = new KzTreeNode[(int)TREEID.ID_SINGLE_MAX + 1];
+                for (int i = (int)TREEID.ID_SINGLE_MIN; i <= (int)TREEID.ID_SINGLE_MAX; i++)
+                    nodesSrc[i] = newA.GetTreeNode((TREEID)i);
                 for (int iTREEID = (int)TREEID.ID_SINGLE_MIN;
                     iTREEID <= (int)TREEID.ID_SINGLE_MAX;
                     iTREEID++)
@@ -676,7 +680,7 @@ namespace Privozo.NetworkCommand
                     {
                         mapedIDIfExisting = (TREEID)iTREEID;
                     }
-                    KzTreeNode n = newA.GetTreeNode((TREEID)iTREEID);
+                    KzTreeNode n = nodesSrc[iTREEID];
                     if (n == null ||
                         !nodeMap.ContainsKey(n))
                     {

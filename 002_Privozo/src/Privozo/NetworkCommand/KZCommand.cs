@@ -1103,7 +1103,8 @@ public class KZCommand
         //
 
         var copier = new TreeCopier(docDst, docSrc);
-        copier.NodeMap = nodeMap;
+        if (nodeMap != null)
+            copier.NodeMap = nodeMap;
         // Mode 0 merges into matching nodes; any other value inserts at iIndexOfInsert.
         if (iCopyMode_0Merge_1Insert == 0)
             copier.MergeTree(nodeNewParent, arrayCOPY_SRCINFO);
