@@ -24,6 +24,10 @@ public class SchedulingTests
         var (a, b, c) = (Bar("A", 4, 2), Bar("B", 5, 2), Bar("C", 3, 1));
         cmd.CreateConstraint(a, b);
         cmd.CreateConstraint(b, c);
+        var end = cmd.CreateMilestone();
+        end.Name = "End";
+        end.Schedule = new(new DateTime(2027, 1, 3, 8, 0, 0), new DateTime(2027, 1, 3, 8, 0, 0));
+        cmd.CreateConstraint(c, end);
         return (cmd.Document, a, b, c);
     }
 
@@ -38,6 +42,8 @@ public class SchedulingTests
         Assert.Equal(new DateTime(2027, 1, 8, 8, 0, 0), byName["B"].FinishDate);
         Assert.Equal(new DateTime(2027, 1, 8, 8, 0, 0), byName["C"].StartDate);
         Assert.Equal(new DateTime(2027, 1, 9, 8, 0, 0), byName["C"].FinishDate);
+        Assert.Equal(new DateTime(2027, 1, 9, 8, 0, 0), byName["End"].StartDate);
+        Assert.Equal(new DateTime(2027, 1, 9, 8, 0, 0), byName["End"].FinishDate);
     }
 
     [Fact]

@@ -2,8 +2,8 @@
 // OshikaWrapper with the same four arguments: the options XML, the input .kzd, the output .kzd
 // and the error text file. It reads the options as SchedulingOptions (a file that does not parse
 // gives a message in the error file and exit code 1), opens the input with the library's own
-// KZCommand, and does a plain forward pass: each task bar is moved so that it starts no earlier
-// than the latest finish of its predecessors over the links, keeping its length. It leaves out
+// KZCommand, and does a plain forward pass: each task bar and milestone is moved so that it starts
+// no earlier than the latest finish of its predecessors over the links, keeping its length. It leaves out
 // everything else the engine does: no option is honoured, no calendar, lead, link type,
 // resource levelling, backward pass or float is computed.
 using System.Text;
@@ -35,7 +35,7 @@ ForwardPass(cmd.Document);
 cmd.SaveDocument(outputPath);
 return 0;
 
-// Visits the bars in link order (predecessors first) and moves each task bar after them.
+// Visits the bars in link order (predecessors first) and moves each task bar and milestone after them.
 static void ForwardPass(KZDocument doc)
 {
     var waiting = doc.ActivityBars.ToDictionary(a => a, a => a.Constraints.Count(c => c.Subsequent == a));
@@ -45,7 +45,7 @@ static void ForwardPass(KZDocument doc)
         var bar = ready.Dequeue();
         var latestFinish = bar.Constraints.Where(c => c.Subsequent == bar)
             .Select(c => c.Precedence.FinishDate).Max();
-        if (bar.IsTaskBar && latestFinish is DateTime earliest && bar.Schedule is { } schedule
+        if ((bar.IsTaskBar || bar.IsMilestone) && latestFinish is DateTime earliest && bar.Schedule is { } schedule
             && schedule.Start < earliest)
         {
             bar.Schedule = new(earliest, earliest + (schedule.End - schedule.Start));
