@@ -15,7 +15,8 @@ public class DocumentTests
     static readonly DateTime Start = new(2027, 4, 5, 8, 30, 0);
 
     // A document as a user makes it: a group node with a leaf in chart 1 holding two activities,
-    // a milestone, two links, a resource with an assignment; names in Japanese and English.
+    // a milestone, two links, a resource with an assignment; names in Japanese and English, a note
+    // of two lines.
     static KZCommand MakeDocument()
     {
         var cmd = new KZCommand(new KZDocument());
@@ -29,7 +30,7 @@ public class DocumentTests
         var first = cmd.CreateActivityBar();
         first.Name = "基礎工事";
         first.Code = "F1";
-        first.Note1 = "コンクリート打設, \"早朝\"";
+        first.Note1 = "コンクリート打設, \"早朝\"\n二層目";
         first.Schedule = new DateTimeRange(Start, Start.AddHours(9).AddMinutes(17));
         cmd.MoveBar(first, leaf);
         var second = cmd.CreateActivityBar();
@@ -70,7 +71,7 @@ public class DocumentTests
         var path = Path.Combine(dir.Path, "plan.kzd");
         var cmd = MakeDocument();
         var before = Describe(cmd.Document);
-        Assert.Contains("基礎工事|F1|コンクリート打設, \"早朝\"|False|2027-04-05 08:30|2027-04-05 17:47|第1工区 Area/行 Row/区画, \"A\"|False|CRANE@クレーン Crane|Framing", before);
+        Assert.Contains("基礎工事|F1|コンクリート打設, \"早朝\"\n二層目|False|2027-04-05 08:30|2027-04-05 17:47|第1工区 Area/行 Row/区画, \"A\"|False|CRANE@クレーン Crane|Framing", before);
 
         cmd.SaveDocument(path);
         var loaded = KzCommandExtensions.LoadDocumentFrom(path).Document;
@@ -229,11 +230,11 @@ public class DocumentTests
         var empty = Path.Combine(dir.Path, "empty.kzd");
         File.WriteAllBytes(empty, []);
         var ex = Assert.Throws<StorageIOException>(() => KzCommandExtensions.LoadDocumentFrom(empty));
-        Assert.Equal("The file is empty.", ex.Message);
+        Assert.Equal($"The file is empty: {empty}", ex.Message);
 
         var missing = Path.Combine(dir.Path, "no-such-folder");
         var cmd = new KZCommand(new KZDocument());
         ex = Assert.Throws<StorageIOException>(() => cmd.LoadDocument2(new StorageIOCsv(Encoding.UTF8), missing));
-        Assert.Equal("The file does not exist.", ex.Message);
+        Assert.Equal($"The file does not exist: {missing}", ex.Message);
     }
 }

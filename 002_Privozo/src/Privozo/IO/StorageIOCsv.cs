@@ -107,11 +107,18 @@ namespace Privozo.IO
 
             using (StreamReader sr = new(szPathFileName, encoding))
             {
-                // Each physical line becomes one row. A blank line still adds a row, with every
-                // column left at its default.
+                // Each physical line becomes one row, unless a quoted field is still open at its
+                // end (an odd count of quotes): then the next lines join the row, each after a
+                // "\n", until the field closes. A blank line still adds a row, with every column
+                // left at its default.
                 while (sr.Peek() != -1)
                 {
-                    string sz1Line = sr.ReadLine().Trim();
+                    string sz1Line = sr.ReadLine();
+                    while (sz1Line.Count(c => c == '"') % 2 == 1 && sr.Peek() != -1)
+                    {
+                        sz1Line += "\n" + sr.ReadLine();
+                    }
+                    sz1Line = sz1Line.Trim();
                     int index = 0;
                     DataRow row = table.NewRow();
                     for (int i = 0; i < table.Columns.Count; ++i)

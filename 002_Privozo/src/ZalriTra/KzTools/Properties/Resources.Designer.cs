@@ -60,7 +60,7 @@ internal class Resources {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to The file does not exist..
+    ///   Looks up a localized string similar to The file does not exist: {0}.
     /// </summary>
     internal static string ERROR_DOES_NOT_EXIST {
         get {
@@ -69,7 +69,7 @@ internal class Resources {
     }
     
     /// <summary>
-    ///   Looks up a localized string similar to The file is empty..
+    ///   Looks up a localized string similar to The file is empty: {0}.
     /// </summary>
     internal static string ERROR_EMPTY_FILE {
         get {
