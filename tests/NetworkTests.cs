@@ -2,6 +2,7 @@ using Privozo.DataType;
 using Privozo.Network;
 using Privozo.NetworkCommand;
 using ZalriTra.KzdLib.Foundation;
+using ZalriTra.KzdLib.KzTools;
 using Xunit;
 
 namespace Tests;
@@ -177,6 +178,9 @@ public class NetworkTests
         Assert.Empty(doc.ResourceBars);
         Assert.DoesNotContain(crane, craneNode.AbstractBars);
         Assert.DoesNotContain(b, chartNode.AbstractBars);
+
+        // chart 6 takes no task bar, so none of its rows holds one
+        Assert.All(doc.RootNodes[(int)TreeId.Tree6].EnumerateSelfAndDescendants(), n => Assert.Empty(n.AbstractBars));
     }
 
     [Fact]

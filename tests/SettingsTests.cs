@@ -235,5 +235,10 @@ public class SettingsTests
 
         Assert.Equal(0ul, plain.CreateActivityBar().READONLY_FIELDS);
         Assert.Equal(0ul, plain.InsertGroupNode(doc.GetRootNode(TreeId.Tree2)).READONLY_FIELDS);
+
+        // new bars of a new document take its own default symbols
+        var symbol = doc.GetDefaultBarSymbol(ActivityType.TaskBar, BarType.LatestBar);
+        var bar = plain.CreateActivityBar();
+        Assert.Equal((symbol.Lsym, symbol.Csym, symbol.Rsym), (bar.S_LSYM[0], bar.S_CSYM[0], bar.S_RSYM[0]));
     }
 }

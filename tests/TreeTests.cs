@@ -99,6 +99,14 @@ public class TreeTests
         Assert.Equal(TreeId.Tree2, doc.ActiveTreeId);
         var scroll = Assert.Single(doc.KZDataSet.Tables["A_OSCRLL"].Rows.Cast<System.Data.DataRow>());
         Assert.Equal(("TREEID_1", 8), (scroll["TREEID"].ToString(), Convert.ToInt32(scroll["PAGEROW"])));
+
+        // a new document, which has no FRAME1 row yet, keeps chart 1 active
+        var fresh = new KZCommand(new KZDocument());
+        fresh.InitializeDocument();
+        fresh.SaveDocument(path);
+        doc = KzCommandExtensions.LoadDocumentFrom(path).Document;
+        Assert.Equal(TreeId.Tree1, doc.ActiveTreeId);
+        Assert.NotNull(doc.GetBarLayout());
     }
 
     [Fact]

@@ -973,7 +973,7 @@ namespace Privozo.Network
         /// <summary>
         /// Group bars may attach only to their home tree. Tree 0 takes only non-milestone
         /// activities without resources, the milestone tree only milestones, and every other tree
-        /// only non-milestones.
+        /// but the sixth only non-milestones; the sixth takes no task bar (see GetTreeNode).
         /// </summary>
         public override bool CanAttachToTreeNode(TreeId treeId)
         {
@@ -991,7 +991,7 @@ namespace Privozo.Network
             }
             else
             {
-                return !IsMilestone;
+                return !IsMilestone && treeId != TreeId.Tree6;
             }
         }
 

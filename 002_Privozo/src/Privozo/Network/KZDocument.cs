@@ -389,14 +389,14 @@ namespace Privozo.Network
         #region API (to be moved)
 
         /// <summary>
-        /// A_OFRAME の FRAME1 の TREEID を読み取り TreeId に変換する。
+        /// A_OFRAME の FRAME1 の TREEID を読み取り TreeId に変換する。無ければ Tree1 を返す。
         /// </summary>
         internal TreeId ReadActiveTreeIdFromDataSet() {
             return
                 GetTableRows("A_OFRAME")
                 .Where(row => KZConvert.ToUPString(row["FRAMEID"]) == new UPString("FRAME1"))
                 .Select(row => TreeIdExtension.FromUPString(row["TREEID"] as UPString))
-                .DefaultIfEmpty(TreeId.Unknown)
+                .DefaultIfEmpty(TreeId.Tree1)
                 .First();
         }
 

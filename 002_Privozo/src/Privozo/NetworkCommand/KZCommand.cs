@@ -1452,6 +1452,7 @@ public class KZCommand
 
         // create structures in memory using the DataSet
         DataSetToNetwork.Execute(m_doc, false);
+        m_doc.LoadDefaultSymbols();
     }
 
     public void LoadDocument(string pathname, bool sanityCheckDisabled = false)
