@@ -250,9 +250,12 @@ public class CalendarTests
             dst.SaveCalendars();
             setUp?.Invoke(dst);
             KZCommand.DOCSMergeCalendar(dst.Document, source, list, onlyUsed);
+            var shown = dst.Document.Calendars.Keys.Order().ToArray();
             var path = Path.Combine(dir.Path, Guid.NewGuid() + ".kzd");
             dst.SaveDocument(path);
-            return KzCommandExtensions.LoadDocumentFrom(path).Document.Calendars;
+            var opened = KzCommandExtensions.LoadDocumentFrom(path).Document.Calendars;
+            Assert.Equal(opened.Keys.Order(), shown);   // the open document shows them at once
+            return opened;
         }
 
         var all = Merged(null, false);

@@ -266,6 +266,34 @@ public class ResourceTests
         Assert.Equal(new[] { "C", "A", "NEW" }, manager.Resources.Select(r => r.ResourceCode));
     }
 
+    // Each master in the resource tree as "CODE:activities of the bars on its rows".
+    private static string[] Rows(KZDocument doc) => doc.GetRootNode(TreeId.Resource).Nodes
+        .Select(n => n.Code + ":" + string.Join(",", n.Nodes.SelectMany(l => l.AbstractBars).Select(b => b.GetActivityBar().Name)))
+        .ToArray();
+
+    [Fact]
+    public void ManagerGivesAFreedCodeToAnotherMasterInOneCommit()
+    {
+        var cmd = NewDoc("A", "B", "C");
+        foreach (var code in new[] { "A", "B" })
+        {
+            var act = cmd.CreateActivityBar();
+            act.Name = "on" + code;
+            cmd.InsertResourceBar(act, -1, code);
+        }
+        var manager = cmd.GetResourceDefinitionManager();
+        manager.Remove("B");
+        manager.ChangeCode("A", "B");
+        manager.Commit();
+
+        var expected = new[] { "B:onA", "C:", ":onB" };
+        Assert.Equal(expected, Rows(cmd.Document));
+        using var dir = new ZalriTra.KzTools.Util.TemporaryDirectory();
+        var path = Path.Combine(dir.Path, "freed.kzd");
+        cmd.SaveDocument(path);
+        Assert.Equal(expected, Rows(KzCommandExtensions.LoadDocumentFrom(path).Document));
+    }
+
     [Fact]
     public void ManagerRefusesUnknownEmptyAndDuplicateCodesWithoutChangingItsList()
     {

@@ -1341,6 +1341,8 @@ public class KZCommand
                 }
             }
         }
+        // The cached calendars are rebuilt from the tables on next access.
+        docDst.calendars_ = null;
     }
 
     public bool DOCSCopyView(Network.TREEID idTreeSrc, Network.TREEID idTreeDst, bool bCheckOnly)

@@ -275,7 +275,7 @@ namespace Privozo.NetworkCommand
         }
 
         /// <summary>
-        /// 指定のコードを参照する資源バー・担当者情報(A_AV)の行と、資源定義(A_RDEF)の行を削除する。
+        /// 指定のコードを参照する資源バー・担当者情報(A_AV)の行と、資源定義(A_RDEF)の行を削除し、資源ツリー(TREE_R)を更新する。
         /// </summary>
         private void RemoveCodes(HashSet<UPString> codes)
         {
@@ -296,6 +296,7 @@ namespace Privozo.NetworkCommand
             }
             RemoveRows(_doc.KZDataSet.Tables["A_AV"], "S_CODE", codes);
             RemoveRows(_doc.KZDataSet.Tables["A_RDEF"], "CODE", codes);
+            cmd._MergeTREE_RFromA_RDEF();
         }
 
         // 指定コードの行を削除する
