@@ -3,9 +3,9 @@
 // and the error text file. It reads the options as SchedulingOptions (a file that does not parse
 // gives a message in the error file and exit code 1), opens the input with the library's own
 // KZCommand, and does a plain forward pass: each task bar and milestone is moved so that it starts
-// no earlier than the latest finish of its predecessors over the links, keeping its length. It leaves out
-// everything else the engine does: no option is honoured, no calendar, lead, link type,
-// resource levelling, backward pass or float is computed.
+// no earlier than the latest finish of its predecessors over the links, keeping its length. It
+// leaves out everything else the engine does: no option is honoured, no calendar, lead, link
+// type, resource levelling, backward pass or float is computed.
 using System.Text;
 using System.Xml.Serialization;
 using Privozo.Network;
@@ -35,7 +35,8 @@ ForwardPass(cmd.Document);
 cmd.SaveDocument(outputPath);
 return 0;
 
-// Visits the bars in link order (predecessors first) and moves each task bar and milestone after them.
+// Visits the bars in link order (predecessors first) and moves each task bar and milestone after
+// them.
 static void ForwardPass(KZDocument doc)
 {
     var waiting = doc.ActivityBars.ToDictionary(a => a, a => a.Constraints.Count(c => c.Subsequent == a));

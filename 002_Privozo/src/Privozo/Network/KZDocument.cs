@@ -39,7 +39,8 @@ namespace Privozo.Network
         /// <summary>稼働パターンごとのカレンダーを取得する</summary>
         public Dictionary<int, Calendar> Calendars {
             // Calendars are built on first access and cached. Later changes to A_WPNDEF or A_WPN
-            // are not seen until calendars_ is cleared (KZCommand.ClearDocument and DOCSMergeCalendar do so).
+            // are not seen until calendars_ is cleared (KZCommand.ClearDocument and
+            // DOCSMergeCalendar do so).
             get { return calendars_ ?? (calendars_ = LoadCalendars()); }
         }
         internal Dictionary<int, Calendar> calendars_;
