@@ -46,12 +46,26 @@ public class SchedulingTests
         Assert.Equal(new DateTime(2027, 1, 9, 8, 0, 0), byName["End"].FinishDate);
     }
 
+    // Like a UI thread blocked in Run: work posted back to it never runs.
+    sealed class BlockedContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object? state) { }
+    }
+
     [Fact]
     public void EngineMovesSuccessorsAfterTheirPredecessors()
     {
         var (doc, _, _, _) = Chain();
         var wrapper = new OshikaWrapper { OshikaPath = StandIn };
-        AssertScheduled(doc, wrapper.Run(doc, new SchedulingOptions()), wrapper);
+        var exitCode = -1;
+        var caller = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+            exitCode = wrapper.Run(doc, new SchedulingOptions());
+        }) { IsBackground = true };
+        caller.Start();
+        Assert.True(caller.Join(TimeSpan.FromSeconds(30)));
+        AssertScheduled(doc, exitCode, wrapper);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using ZalriTra.KzdLib.Foundation;
 using Privozo.Network;
@@ -85,6 +86,9 @@ namespace ZalriTra.KzdLib.Kamui
         /// <returns>Task that contains exit code of the process.</returns>
         public async Task<int> RunAsync(KZDocument document, SchedulingOptions schedulingOptions, TimeSpan? timeout = null)
         {
+            // A run that throws leaves no result of an earlier run behind.
+            Valid = false;
+            Errors = "";
             try
             {
                 // All four files are created before the engine runs. If creation fails partway,
@@ -125,10 +129,10 @@ namespace ZalriTra.KzdLib.Kamui
                 {
                     try
                     {
-                        // A null timeout becomes new TimeSpan(int.MaxValue), which is int.MaxValue
-                        // ticks (about 214.7 seconds), not an unlimited wait. TimeoutAfter is
-                        // expected to throw TimeoutException when the time runs out.
-                        ExitCode = await RunProcessAsync(process).TimeoutAfter(timeout ?? new TimeSpan(int.MaxValue));
+                        // A null timeout waits without limit. TimeoutAfter throws TimeoutException
+                        // when the time runs out. The rest of the run does not need the caller's
+                        // context, so Run can block a thread that has one.
+                        ExitCode = await RunProcessAsync(process).TimeoutAfter(timeout ?? Timeout.InfiniteTimeSpan).ConfigureAwait(false);
                     }
                     catch (TimeoutException)
                     {
@@ -145,7 +149,7 @@ namespace ZalriTra.KzdLib.Kamui
                 }
 
                 // A negative exit code is treated as abnormal termination and throws. In that case
-                // Valid and Errors keep their values from the previous run.
+                // Valid stays false and Errors empty.
                 if(ExitCode < 0)
                 {
                     throw new ProcessAbortedException(ExitCode);
