@@ -223,7 +223,9 @@ public class CalendarTests
     {
         using var dir = new ZalriTra.KzTools.Util.TemporaryDirectory();
         var empty = Path.Combine(dir.Path, "empty.kzd");
-        NewDoc().SaveDocument(empty);
+        var plan = NewDoc();
+        plan.CreateActivityBar().S_WPN = null; // a bar with no work package number
+        plan.SaveDocument(empty);
         var cmd = NewDoc();
         cmd.Document.Calendars[1] = Calendar.BuildCalendar(1, "Office", Office());
         cmd.LoadDocument(empty);
@@ -273,6 +275,7 @@ public class CalendarTests
             var b = dst.CreateActivityBar();
             b.WorkPattern = 2;
             dst.CreateConstraint(a, b).WorkPattern = 3;
+            dst.CreateActivityBar().S_WPN = null;
             dst.InsertNewResourceMaster("R1", "res")["WPNR"] = 5;
         });
         Assert.Equal(new[] { 0, 1, 2, 3, 5 }, used.Keys.Order());

@@ -100,6 +100,14 @@ public class CopyTests
             Assert.Equal(expected[mode], Tree(dst.Document.RootNodes[1]));
             Assert.Equal("A", Assert.Single(copier.Added).Name);
         }
+
+        // a merge passes over a plain node that carries the group's code
+        var (source, bar, _, _) = Source();
+        var plain = NewDoc();
+        var p = plain.InsertLeafNode(plain.Document.RootNodes[1], 0);
+        p.Code = "G"; p.Name = "P";
+        Assert.True(new BarCopier(source.Document, plain.Document).DOCSCopyActivityBarsEx(Info(0), new[] { bar }));
+        Assert.Equal("Root*(P Structure*(L1[A]) Unsorted*)", Tree(plain.Document.RootNodes[1]));
     }
 
     [Fact]

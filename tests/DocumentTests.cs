@@ -133,6 +133,7 @@ public class DocumentTests
 
         doc.DefaultStoredObjIdPrefix = new UPString("ob_");
         doc.DefaultStoredNodeIdPrefix = new UPString("nd_");
+        doc.ProjectEditFrom = new DateTime(1970, 1, 1); // the lower limit stands for unset
         cmd.SaveDocument(path, adjustEditSpan: true, resetObjId: true, resetNodeId: true);
         var loaded = KzCommandExtensions.LoadDocumentFrom(path).Document;
 
@@ -160,23 +161,23 @@ public class DocumentTests
         using var dir = new TemporaryDirectory();
         var ds = new DataSet();
         var t = ds.Tables.Add("T");
-        foreach (var type in new[] { typeof(string), typeof(int), typeof(double), typeof(DateTime), typeof(UPString), typeof(ulong), typeof(byte) })
+        foreach (var type in new[] { typeof(string), typeof(int), typeof(double), typeof(DateTime), typeof(UPString), typeof(ulong), typeof(byte), typeof(bool), typeof(TimeSpan) })
             t.Columns.Add(type.Name, type);
-        t.Rows.Add("say \"x\", 日本", -12, 1.5, new DateTime(2027, 4, 5, 8, 30, 59), new UPString("ab c"), 18446744073709551615UL, (byte)7);
-        t.Rows.Add("  lead", DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value);
-        t.Rows.Add("", 0, 0.25, DBNull.Value, new UPString("x,y"), 0UL, DBNull.Value);
+        t.Rows.Add("say \"x\", 日本", -12, 1.5, new DateTime(2027, 4, 5, 8, 30, 59), new UPString("ab c"), 18446744073709551615UL, (byte)7, true, new TimeSpan(1, 2, 3, 4));
+        t.Rows.Add("  lead", DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value);
+        t.Rows.Add("", 0, 0.25, DBNull.Value, new UPString("x,y"), 0UL, DBNull.Value, false, TimeSpan.FromMinutes(-90));
         var csv = new StorageIOCsv(Encoding.UTF8);
         csv.SaveDataSet(dir.Path, ds);
 
         Assert.Equal(new[] {
-            "\"say \"\"x\"\", 日本\",-12,1.5,05-Apr-2027 08:30,\"ABC\",18446744073709551615,7",
-            "\"  lead\",,,,,,",
-            ",0,0.25,,\"X,Y\",0," }, File.ReadAllLines(Path.Combine(dir.Path, "T.csv")));
+            "\"say \"\"x\"\", 日本\",-12,1.5,05-Apr-2027 08:30,\"ABC\",18446744073709551615,7,1,1.02:03:04",
+            "\"  lead\",,,,,,,,",
+            ",0,0.25,,\"X,Y\",0,,0,-01:30:00" }, File.ReadAllLines(Path.Combine(dir.Path, "T.csv")));
 
         csv.LoadDataSet(dir.Path, ds);
-        Assert.Equal(new object[] { "say \"x\", 日本", -12, 1.5, new DateTime(2027, 4, 5, 8, 30, 0), new UPString("ABC"), 18446744073709551615UL, (byte)7 }, t.Rows[0].ItemArray);
-        Assert.Equal(new object[] { "  lead", DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value }, t.Rows[1].ItemArray);
-        Assert.Equal(new object[] { DBNull.Value, 0, 0.25, DBNull.Value, new UPString("X,Y"), 0UL, DBNull.Value }, t.Rows[2].ItemArray);
+        Assert.Equal(new object[] { "say \"x\", 日本", -12, 1.5, new DateTime(2027, 4, 5, 8, 30, 0), new UPString("ABC"), 18446744073709551615UL, (byte)7, true, new TimeSpan(1, 2, 3, 4) }, t.Rows[0].ItemArray);
+        Assert.Equal(new object[] { "  lead", DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value }, t.Rows[1].ItemArray);
+        Assert.Equal(new object[] { DBNull.Value, 0, 0.25, DBNull.Value, new UPString("X,Y"), 0UL, DBNull.Value, false, TimeSpan.FromMinutes(-90) }, t.Rows[2].ItemArray);
 
         // Read as written by hand: blanks before fields are skipped, an unquoted field runs to the
         // comma, a short line leaves the rest unset, and a missing closing quote keeps the rest.

@@ -75,6 +75,7 @@ public class NetworkTests
         Assert.Equal(Days(2, 6), dig2.PlannedSchedule);
         Assert.Equal(TimeSpan.FromHours(9), dig2.Duration);
         Assert.Equal(3, dig2.WorkPattern);
+        Assert.Equal(("01-Jan-0001", "0001/01/01"), (dig2.GetFieldString("S_EF3", false, false, false, false), dig2.GetFieldString("S_EF3", true, false, false, false)));
         Assert.Equal("soft ground", dig2.Notes[2]);
         Assert.Equal(new RelatedUrl("site", "http://example.org/site"), dig2.RelatedUrls[1]);
         Assert.Equal(FieldTypeA.DES | FieldTypeA.NOTE3, (FieldTypeA)dig2.READONLY_FIELDS);

@@ -840,9 +840,9 @@ namespace KZCalendar
                     // create weekly patterns
                     int nEnd;
                     // A weekly run exists when the day seven ahead has the same shared pattern and
-                    // has not been recorded yet; the loop checks every day from there on and steps
-                    // back seven on the first mismatch.
-                    for (nEnd = nIndex + 7; nEnd < c1pts.Length; nEnd++)
+                    // has not been recorded yet; the loop checks every seventh day from there on
+                    // and steps back seven on the first mismatch.
+                    for (nEnd = nIndex + 7; nEnd < c1pts.Length; nEnd = nEnd + 7)
                     {
                         if (!ReferenceEquals(c1pts[nIndex], c1pts[nEnd]) || (bAlreadyRecorded[nEnd]))
                         {

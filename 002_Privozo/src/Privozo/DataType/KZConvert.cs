@@ -43,7 +43,7 @@ namespace Privozo.DataType
             if (typeTo == typeof(UPString)) return new UPString(objSource.ToString());
             // UPString does not implement IConvertible, so it is converted through its string
             // value.
-            if (objSource is UPString) return Convert.ChangeType(objSource.ToString(), typeTo);
+            if (objSource is UPString) return Convert.ChangeType(objSource.ToString(), typeTo, CultureInfo.InvariantCulture);
             return Convert.ChangeType(objSource, typeTo, CultureInfo.InvariantCulture);
         }
         public static void To(out int dst, object objSource)

@@ -137,6 +137,16 @@ namespace Privozo.IO
                             {
                                 row[i] = new UPString(szVal);
                             }
+                            // Booleans are written as 1 and 0, and TimeSpan in its invariant
+                            // form; neither converts back through ChangeType.
+                            else if (table.Columns[i].DataType == typeof(bool))
+                            {
+                                row[i] = szVal == "1";
+                            }
+                            else if (table.Columns[i].DataType == typeof(TimeSpan))
+                            {
+                                row[i] = TimeSpan.Parse(szVal, CultureInfo.InvariantCulture);
+                            }
                             else
                             {
                                 // Parsed with the invariant culture to match the invariant formats

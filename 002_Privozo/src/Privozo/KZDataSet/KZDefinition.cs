@@ -28,6 +28,8 @@ namespace Privozo.KZDataSet
             if (ds.Tables.Contains(dft.szTableName.Trim()))
                 if (bRecreateIfAlreadyExists)
                     ds.Tables.Remove(dft.szTableName.Trim());
+                else
+                    return;
 
             AddTableColumns(ds.Tables.Add(dft.szTableName.Trim()), dft.DefColumns);
         }

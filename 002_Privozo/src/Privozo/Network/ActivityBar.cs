@@ -1401,10 +1401,10 @@ namespace Privozo.Network
                     // A time of exactly 00:00 is shown as 24:00 of the day before, e.g. 2024/03/06
                     // 00:00 becomes "2024/03/05 24:00", so an end at midnight stays on the working
                     // day it closes.
-                    if (bUse2400 && ((DateTime)field).Hour == 0 && ((DateTime)field).Minute == 0)
+                    if (bUse2400 && ((DateTime)field).Hour == 0 && ((DateTime)field).Minute == 0 && ((DateTime)field).Date > DateTime.MinValue)
                     {
-                        // Subtracting a day from DateTime.MinValue would throw, so a default
-                        // (unset) date must not reach this path with bUse2400 set.
+                        // A default (unset) date has no day before it, so it keeps the 00:00
+                        // form.
                         var modifiedField = ((DateTime)field).Subtract(TimeSpan.FromDays(1));
                         if (bIncludeHourMinutes)
                         {
@@ -1459,7 +1459,7 @@ namespace Privozo.Network
                 {
                     // Same 24:00 rule with invariant English month names, e.g. 06-Mar-2024 00:00
                     // becomes "05-Mar-2024 24:00".
-                    if (bUse2400 && ((DateTime)field).Hour == 0 && ((DateTime)field).Minute == 0)
+                    if (bUse2400 && ((DateTime)field).Hour == 0 && ((DateTime)field).Minute == 0 && ((DateTime)field).Date > DateTime.MinValue)
                     {
                         var modifiedField = ((DateTime)field).Subtract(TimeSpan.FromDays(1));
                         if (bIncludeHourMinutes)

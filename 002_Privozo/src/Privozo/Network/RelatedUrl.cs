@@ -12,8 +12,8 @@ namespace Privozo.Network
 
         public RelatedUrl(string displayName, string url)
         {
-            // Nulls become string.Empty, so equality, hashing and ToString never meet a null
-            // field.
+            // Nulls become string.Empty; only a default RelatedUrl, whose constructor never ran,
+            // holds null fields.
             DisplayName = displayName ?? string.Empty;
             Url = url ?? string.Empty;
         }
@@ -32,10 +32,10 @@ namespace Privozo.Network
 
         /// <summary>
         /// unchecked lets the multiply wrap instead of throwing under checked arithmetic. Both
-        /// fields feed the hash, matching Equals.
+        /// fields feed the hash, matching Equals; the null fields of a default value hash as 0.
         /// </summary>
         public override int GetHashCode()
-            => unchecked((DisplayName.GetHashCode() * 397) ^ Url.GetHashCode());
+            => unchecked(((DisplayName?.GetHashCode() ?? 0) * 397) ^ (Url?.GetHashCode() ?? 0));
 
         public static bool operator ==(RelatedUrl left, RelatedUrl right) => left.Equals(right);
         public static bool operator !=(RelatedUrl left, RelatedUrl right) => !left.Equals(right);

@@ -1249,14 +1249,14 @@ public class KZCommand
         //
         Dictionary<int, bool>? usingCalendars;
         // When limited to used calendars, numbers come from bars, constraints and resource masters
-        // of the destination; 0 means none and is skipped.
+        // of the destination; 0 or no number means none and is skipped.
         if (bCopyOnlyUsingCalendars)
         {
             usingCalendars = new Dictionary<int, bool>();
 
             // make unique list
             foreach (var aBar in docDst.ActivityBars)
-                if (aBar.S_WPN != 0 && !usingCalendars.ContainsKey(aBar.S_WPN.Value))
+                if (aBar.S_WPN.GetValueOrDefault() != 0 && !usingCalendars.ContainsKey(aBar.S_WPN.Value))
                     usingCalendars.Add(aBar.S_WPN.Value, true);
 
             // make unique list

@@ -187,6 +187,8 @@ namespace Privozo.NetworkCommand
             for (int i = 0; i < rd; i++)
             {
                 KzTreeNode group = parent.Nodes[i];
+                if (!KZCommand.IsGroupNode(group))
+                    continue;
                 if (group.S_CODE.IsEmpty() && SourceNode.S_CODE.IsEmpty())
                 {
                     if (group.S_DES == SourceNode.S_DES)

@@ -156,9 +156,8 @@ public class DataSetToNetwork
         // WPN検査開始、リソースバーのワークパッケージを補完する
         foreach (DataRow row in kzds.Tables["A_WPN"].Rows)
         {
-            // This compares the cell object with null, which a DBNull cell is not, so a DBNull
-            // number still reaches the conversion.
-            if ((row["WNUM"] != null) && !hashListWPNDEF.ContainsKey(KZConvert.To<int>(row["WNUM"])))
+            // A DBNull number names no work package and is skipped.
+            if (!Convert.IsDBNull(row["WNUM"]) && !hashListWPNDEF.ContainsKey(KZConvert.To<int>(row["WNUM"])))
             {
                 // あるべき識別文字がなかった場合
                 hashListWPNDEF.Add(KZConvert.To<int>(row["WNUM"]), true);
@@ -175,7 +174,7 @@ public class DataSetToNetwork
         foreach (DataRow row in kzds.Tables["A_A"].Rows)
         {
             // Same as above for activities, whose work package column is S_WPN.
-            if ((row["S_WPN"] != null) && !hashListWPNDEF.ContainsKey(KZConvert.To<int>(row["S_WPN"])))
+            if (!Convert.IsDBNull(row["S_WPN"]) && !hashListWPNDEF.ContainsKey(KZConvert.To<int>(row["S_WPN"])))
             {
                 // あるべき識別文字がなかった場合
                 hashListWPNDEF.Add(KZConvert.To<int>(row["S_WPN"]), true);

@@ -426,9 +426,10 @@ namespace Privozo.NetworkCommand.Helper
             if(!Convert.IsDBNull(kzds.Tables["A_ODOC"].Rows[0]["EDIT_FROM"]))
             {
                 // A_ODOC must have a row 0. Folding in the stored values makes the written span
-                // contain the current EDIT_FROM and EDIT_UNTIL when they are set.
+                // contain the current EDIT_FROM and EDIT_UNTIL when they are set; a value equal
+                // to the lower limit counts as unset.
                 DateTime dtEditFrom = (DateTime)kzds.Tables["A_ODOC"].Rows[0]["EDIT_FROM"];
-                if (dtEditFrom < earliest)
+                if (dtEditFrom < earliest && dtEditFrom != lowerLimit)
                     earliest = dtEditFrom;
             }
             if(!Convert.IsDBNull(kzds.Tables["A_ODOC"].Rows[0]["EDIT_UNTIL"]))
