@@ -1256,8 +1256,8 @@ public class KZCommand
 
             // make unique list
             foreach (var aBar in docDst.ActivityBars)
-                if (aBar.S_WPN.GetValueOrDefault() != 0 && !usingCalendars.ContainsKey(aBar.S_WPN.Value))
-                    usingCalendars.Add(aBar.S_WPN.Value, true);
+                if (aBar.WorkPattern != 0 && !usingCalendars.ContainsKey(aBar.WorkPattern))
+                    usingCalendars.Add(aBar.WorkPattern, true);
 
             // make unique list
             foreach (var cnst in docDst.Constraints)
