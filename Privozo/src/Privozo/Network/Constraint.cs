@@ -122,7 +122,7 @@ namespace Privozo.Network
 			int index = (int)treeId;
 			// Because & binds tighter than |, this clears the old type bits first and then ORs in
 			// the new type.
-			S_HFIRST[index] = S_HFIRST[index] & ~(int)LineTypeMask | lineType;
+			S_HFIRST[index] = S_HFIRST[index] & ~LineTypeMask | lineType;
 		}
 		private int HFirst(TreeId treeId)
 		{

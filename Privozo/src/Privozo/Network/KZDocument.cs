@@ -276,7 +276,7 @@ namespace Privozo.Network
             }
             // 0x01 is the "all charts" value and wins over any per-chart bits. Bit 0 is never a
             // chart's own bit.
-            if (current == (int)0x01) {
+            if (current == 0x01) {
                 return true;
             }
             // Only Tree1..Tree6 have a bit. Resource, Milestone and other ids report false unless
@@ -331,7 +331,7 @@ namespace Privozo.Network
         /// </summary>
         /// <param name="asMilestone"></param>
         public virtual ActivityBar CreateActivityBar(bool asMilestone = false) {
-            var bar = (ActivityBar)ArcFactory.CreateActivityBar(asMilestone);
+            var bar = ArcFactory.CreateActivityBar(asMilestone);
             SetDefaultSymbols(bar);
             return bar;
         }

@@ -345,7 +345,7 @@ public class KZCommand
                 newValue = 720;
             else
                 newValue = 1440;
-            KZConvert.ToDB(m_doc.KZDataSet.Tables["A_ODOC"].Rows[0], "UNIT_CAL", (object)newValue);
+            KZConvert.ToDB(m_doc.KZDataSet.Tables["A_ODOC"].Rows[0], "UNIT_CAL", newValue);
         }
     }
 
@@ -372,7 +372,7 @@ public class KZCommand
                     else
                         iUnit_DU = 1440;
                     KZConvert.ToDB(
-                        m_doc.KZDataSet.Tables["A_ODOC"].Rows[0], "UNIT_DU", (object)iUnit_DU);
+                        m_doc.KZDataSet.Tables["A_ODOC"].Rows[0], "UNIT_DU", iUnit_DU);
                     break;
             }
 
@@ -389,7 +389,7 @@ public class KZCommand
             else
                 newValue = 1440;
             KZConvert.ToDB(
-                m_doc.KZDataSet.Tables["A_ODOC"].Rows[0], "UNIT_DU", (object)newValue);
+                m_doc.KZDataSet.Tables["A_ODOC"].Rows[0], "UNIT_DU", newValue);
         }
     }
 
@@ -952,7 +952,7 @@ public class KZCommand
 
     private KzTreeNode? FindLastFit(KzTreeNode groupNode, DateTime from, DateTime to)
     {
-        return ((IEnumerable<KzTreeNode>)groupNode.Nodes).Reverse().FirstOrDefault(leaf => FindOverwrappingBar(leaf, from, to) == null);
+        return groupNode.Nodes.Reverse().FirstOrDefault(leaf => FindOverwrappingBar(leaf, from, to) == null);
     }
 
     private Network.AbstractBar? FindOverwrappingBar(KzTreeNode leafNode, DateTime from, DateTime to)
@@ -1302,12 +1302,11 @@ public class KZCommand
                 continue;
 
             // copy to A_WPNDEF
-            var rowWPNDEF = docSrc.KZDataSet.Tables["A_WPNDEF"];
             var tableWPNDEF = docDst.KZDataSet.Tables["A_WPNDEF"];
             var newRow = tableWPNDEF.NewRow();
             KZConvert.To(out int iWNUM, rowDef["WNUM"]);
             KZConvert.To(out string? szWDES, rowDef["WDES"]);
-            KZConvert.ToDB(newRow, "WNUM", (object)iWNUM);
+            KZConvert.ToDB(newRow, "WNUM", iWNUM);
             KZConvert.ToDB(newRow, "WDES", szWDES);
             tableWPNDEF.Rows.Add(newRow);
 
@@ -1330,9 +1329,9 @@ public class KZCommand
                     KZConvert.To(out string? szDayOfWeek, rowData["szDayOfWeek"]);
                     KZConvert.To(out string? szType, rowData["szType"]);
 
-                    KZConvert.ToDB(newRow, "WNUM", (object)iWNUM);
-                    KZConvert.ToDB(newRow, "dateFrom", (object)dtFrom);
-                    KZConvert.ToDB(newRow, "dateUntil", (object)dtUntil);
+                    KZConvert.ToDB(newRow, "WNUM", iWNUM);
+                    KZConvert.ToDB(newRow, "dateFrom", dtFrom);
+                    KZConvert.ToDB(newRow, "dateUntil", dtUntil);
                     KZConvert.ToDB(newRow, "timeFrom", szTimeFrom);
                     KZConvert.ToDB(newRow, "timeUntil", szTimeUntil);
                     KZConvert.ToDB(newRow, "szDayOfWeek", szDayOfWeek);

@@ -124,12 +124,11 @@ namespace Privozo.NetworkCommand
 				// Places a row at iIndex by re-appending the tail and then deleting the originals.
 				// Example: 5 rows, iIndex 2: the new row is added at 5, copies of rows 2..4 go to
 				// 6..8, then three RemoveAt(2) calls leave the new row at index 2.
-				int iEnd = iIndex;
 				int iOldCount = tbl.Rows.Count;
 				// 挿入位置を末尾として追加する
 				tbl.Rows.Add(rowNew);
 				// 挿入位置から(古い行数-1)まで末尾に再追加
-				for (int i = iEnd; i < iOldCount; i++)
+				for (int i = iIndex; i < iOldCount; i++)
 				{
 					tbl.Rows.Add(KZCommand.NewCopyOfDataRow(tbl, tbl.Rows[i]));
 				}

@@ -13,7 +13,7 @@ public class IdGenerator
     public IdGenerator(UPString prefix)
     {
         // Prefix is kept as a plain string so Next only needs to concatenate.
-        Prefix = (string)prefix;
+        Prefix = prefix;
     }
 
     public UPString Next()
