@@ -874,7 +874,7 @@ namespace Privozo.Network
             // untouched; the array has 8 slots, indexed by tree id.
             m_arrayConstraints = new List<Constraint>();
             m_arrayResourceBars = new List<ResourceBar>();
-            m_TreeNodes = new KzTreeNode[8];
+            m_TreeNodes = new KzTreeNode[KZDocument.ViewCount];
 
             SetDefaultValues();
             if (asMilestone)
@@ -981,7 +981,7 @@ namespace Privozo.Network
             {
                 return S_HOMETREEID == (int)treeId;
             }
-            else if ((int)treeId == 0)
+            else if (treeId == TreeId.Resource)
             {
                 return ResourceBars.Count == 0 && !IsMilestone;
             }
@@ -1026,7 +1026,7 @@ namespace Privozo.Network
                     m_TreeNodes[(int)treeId] = null;
                 }
             }
-            else if ((int)treeId == 0)
+            else if (treeId == TreeId.Resource)
             {
                 if (ResourceBars.Count > 0)
                 {
@@ -1061,7 +1061,7 @@ namespace Privozo.Network
         {
             // Tree 0 is checked before the group-bar rule, so a group bar with no resources can be
             // set there even when 0 is not its home tree, although GetTreeNode clears such a link.
-            if ((int)treeId == 0)
+            if (treeId == TreeId.Resource)
             {
                 if (ResourceBars.Count > 0)
                 {
@@ -1239,7 +1239,7 @@ namespace Privozo.Network
             S_STATUS = default;
             // A home tree of -1 lies outside 1 to 7, so a new activity is never a group bar until
             // a home tree is set.
-            S_HOMETREEID = -1;
+            S_HOMETREEID = (int)TreeId.Unknown;
             S_CODE = new KzDataType.UPString();
             S_DES = null;
             S_ES = new DateTime[3];
@@ -2028,7 +2028,7 @@ namespace Privozo.Network
             ActivityBar newABar = new ActivityBar();
             // Clears the 0x200 bit of the status on the copy while keeping every other flag,
             // including milestone, hide and rollup bits.
-            newABar.S_STATUS = barSrc.S_STATUS & ~(ARCS)0x200;
+            newABar.S_STATUS = barSrc.S_STATUS & ~ARCS.ARCS_SELECTED;
             newABar.S_HOMETREEID = barSrc.S_HOMETREEID;
             newABar.S_CODE = barSrc.S_CODE;
             newABar.S_DES = barSrc.S_DES;
@@ -2112,7 +2112,7 @@ namespace Privozo.Network
 
             // Same status masking as the static copy: bit 0x200 is never carried over to the
             // target.
-            newABar.S_STATUS = S_STATUS & ~(ARCS)0x200;
+            newABar.S_STATUS = S_STATUS & ~ARCS.ARCS_SELECTED;
             // S_HOMETREEID is not copied here, so the target keeps its own home tree and group-bar
             // status; resource bars, constraints and tree nodes are also left as they are.
             newABar.S_CODE = S_CODE;

@@ -207,9 +207,9 @@ namespace Privozo.Network
 			S_LEADC = 0;
 			WorkPattern = 0;
 			S_DUC = 0;
-			S_OFFSET_CX = new int[8];
-			S_OFFSET_CY = new int[8];
-			S_HFIRST = new int[8];
+			S_OFFSET_CX = new int[KZDocument.ViewCount];
+			S_OFFSET_CY = new int[KZDocument.ViewCount];
+			S_HFIRST = new int[KZDocument.ViewCount];
 			S_NOTE = new string[3];
 			S_PRIVATE = null;
 			READONLY_FIELDS = 0;

@@ -217,7 +217,7 @@ namespace Privozo.Network
         public void EnableGroupBarAutoRollUp(TreeId treeId, bool enabled) {
             // AUTOROLLUP の各ビット (1 << 1 から 1 << 6) は工程表1-6に対応する。
             // 値 0x01 は全工程表でロールアップが有効であることを表す。
-            if ((int)treeId < 1 || (int)treeId > 6) {
+            if (treeId < TreeId.Tree1 || treeId > TreeId.Tree6) {
                 throw new ArgumentOutOfRangeException("treeId");
             }
 
@@ -281,7 +281,7 @@ namespace Privozo.Network
             }
             // Only Tree1..Tree6 have a bit. Resource, Milestone and other ids report false unless
             // the value is 0x01.
-            if (1 <= (int)treeId && ((int)treeId < 7)) {
+            if (TreeId.Tree1 <= treeId && treeId <= TreeId.Tree6) {
                 return (0 != (current & (1 << (int)treeId)));
             }
             return false;

@@ -484,7 +484,7 @@ namespace Privozo.Network {
       this.S_STORED_NODEID = new UPString();
       this.S_CODE = new UPString();
       this.S_DES = null;
-      S_STATUS = 0;
+      S_STATUS = NODESTATUS.NONE;
       this.S_NOTE = new string[10];
       this.S_PRIVATE = null;
       this.READONLY_FIELDS = 0;

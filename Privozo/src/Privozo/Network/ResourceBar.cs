@@ -182,7 +182,7 @@ namespace Privozo.Network
             // they are.
             S_RES_CODE = new UPString();
             S_STATUS = 0;
-            S_PROTYPE = 0;
+            S_PROTYPE = TYPE_LEVEL;
             S_QTY = 0;
             S_LEADR = null;
             S_DUR = null;

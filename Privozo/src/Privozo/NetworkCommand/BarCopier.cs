@@ -530,7 +530,7 @@ namespace Privozo.NetworkCommand
             // bars.
             if (iTreeID == TREEID.ID_MS)
             {
-                newA.S_HOMETREEID = -1;
+                newA.S_HOMETREEID = (int)TREEID.ID_NONE;
                 newA.S_STATUS |= ARCS.ARCS_MILESTONE;
                 newA.ResourceBars.Clear();
                 newA.SetTreeNode(TREEID.ID_MS, nodeDst);
@@ -613,7 +613,7 @@ namespace Privozo.NetworkCommand
                 else
                 {
                     // Send it to unsorted group
-                    newA.S_HOMETREEID = -1;
+                    newA.S_HOMETREEID = (int)TREEID.ID_NONE;
                     newA.S_STATUS &= ~ARCS.ARCS_MILESTONE;
                     for (int i = (int)TREEID.ID_SINGLE_MIN;
                         i <= (int)TREEID.ID_MS;
@@ -637,7 +637,7 @@ namespace Privozo.NetworkCommand
             }
             else if (newA.IsGroupBar || newA.IsMilestone)
             {
-                newA.S_HOMETREEID = -1;
+                newA.S_HOMETREEID = (int)TREEID.ID_NONE;
                 newA.S_STATUS &= ~ARCS.ARCS_MILESTONE;
                 for (int i = (int)TREEID.ID_SINGLE_MIN;
                     i <= (int)TREEID.ID_MS;

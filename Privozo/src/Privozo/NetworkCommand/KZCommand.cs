@@ -118,7 +118,7 @@ public class KZCommand
 
         // Eight roots are scanned by TREEID index 0..7. A node whose root is not one of them
         // throws.
-        for (var i = 0; i <= 7; i++)
+        for (var i = (int)Network.TREEID.ID_MIN; i <= (int)Network.TREEID.ID_MS; i++)
             if (doc.RootNodes[i] == node)
                 return (Network.TREEID)i;
         throw new KZCommandException("GetTreeID : The specfied node does not belong to any tree. " + node);
@@ -203,7 +203,7 @@ public class KZCommand
         Network.KzTreeNode node;
         // Trees 1..6 are handled; index 0 and 7 are not walked for group-bar names. Afterwards the
         // resource root is walked apart, only to clear its unsorted group node.
-        for (var iRootid = 1; iRootid <= 6; iRootid++)
+        for (var iRootid = (int)Network.TREEID.ID_SINGLE_MIN; iRootid <= (int)Network.TREEID.ID_SINGLE_MAX; iRootid++)
         {
             node = FirstNode(m_doc.RootNodes[iRootid], -1, ref pos);
             while (node != null)
@@ -1123,7 +1123,7 @@ public class KZCommand
 
         // look up the destination
         var idTreeDst = Network.TREEID.COUNT;
-        for (var i = 0; i <= 7; i++)
+        for (var i = (int)Network.TREEID.ID_MIN; i <= (int)Network.TREEID.ID_MS; i++)
             if (docDst.RootNodes[i] == root)
             {
                 idTreeDst = (Network.TREEID)i;
@@ -1443,7 +1443,7 @@ public class KZCommand
         return true;
     }
 
-    public void InitializeDocument(string nodeIdPrefix = "NODEID_", string objIdPrefix = "OBJID_")
+    public void InitializeDocument(string nodeIdPrefix = defaultNodeIdPrefix, string objIdPrefix = defaultObjIdPrefix)
     {
         // Clearing first makes every load start from an empty dataset and empty trees.
         ClearDocument();
@@ -1600,7 +1600,7 @@ public class KZCommand
         activity.CorrectTreeNodeRelations();
 
         // attach to the activity tree
-        for (var iRootId = 0; iRootId <= 7; iRootId++)
+        for (var iRootId = (int)Network.TREEID.ID_MIN; iRootId <= (int)Network.TREEID.ID_MS; iRootId++)
         {
             var nodeRoot = m_doc.RootNodes[iRootId];
             var idTree = (Network.TREEID)iRootId;

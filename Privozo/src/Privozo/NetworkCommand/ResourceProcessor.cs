@@ -267,7 +267,7 @@ namespace Privozo.NetworkCommand
 				}
 			}
 			// ツリー情報
-			Privozo.Network.KzTreeNode oRootNode = doc.RootNodes[0];
+			Privozo.Network.KzTreeNode oRootNode = doc.RootNodes[(int)Privozo.Network.TreeId.Resource];
 			Privozo.Network.KzTreeNode oNode = oRootNode;
 			KZCommand.NODEPOSITION oPos = new KZCommand.NODEPOSITION();
 			// The walk covers every node under the root, so nested nodes are renamed as well.
@@ -289,7 +289,7 @@ namespace Privozo.NetworkCommand
 		public void MergeTREE_RFromA_RDEF()
 		{
 			DataTable tbl = doc.KZDataSet.Tables["A_RDEF"];
-			Privozo.Network.KzTreeNode root = doc.RootNodes[0];
+			Privozo.Network.KzTreeNode root = doc.RootNodes[(int)Privozo.Network.TreeId.Resource];
 			// With an empty tree, a hidden group node is added first, because the order table
 			// always treats the last child as that node.
 			if (!root.HasChild)

@@ -230,7 +230,7 @@ namespace Privozo.NetworkCommand
 
             // Tree IDs 0 through 7 are checked; a root that matches none of them yields
             // TREEID.COUNT, which takes the hierarchical branch.
-            for (int iTreeID = 0; iTreeID <= 7; iTreeID++)
+            for (int iTreeID = (int)TREEID.ID_MIN; iTreeID <= (int)TREEID.ID_MS; iTreeID++)
             {
                 if (docDst.RootNodes[iTreeID] == nodeRootOfTheTree)
                 {

@@ -324,7 +324,7 @@ namespace Privozo.NetworkCommand.Helper
             IdGenerator idGenerator = new IdGenerator(doc.DefaultStoredNodeIdPrefix);
             // Generation indexes roots 0 to 7, so doc.RootNodes must hold at least eight roots.
             // Nodes are numbered tree by tree in that order.
-            for (int i = 0; i <= 7; i++)
+            for (int i = (int)TREEID.ID_MIN; i <= (int)TREEID.ID_MS; i++)
             {
                 node = KZCommand.FirstNode(doc.RootNodes[i], -1, ref pos);
                 while (node != null)
