@@ -268,11 +268,11 @@ namespace KZCalendar
             }
             _NODE c1node = m_nodes[nIterator];
             // from
-            long nWorkFrom0000 = (timeticks - c1node.from0000) / CalConvert.TICKS_1DAY;
+            long nDay = (timeticks - c1node.from0000) / CalConvert.TICKS_1DAY;
             // to
-            long nWorkTo0000 = (timeticks - c1node.from0000) % CalConvert.TICKS_1DAY;
+            long nTicksInDay = (timeticks - c1node.from0000) % CalConvert.TICKS_1DAY;
             //
-            return c1node.workticks + c1node.sharedptn.TotalWorkTicks * nWorkFrom0000 + c1node.sharedptn.TimeToWork(nWorkTo0000);
+            return c1node.workticks + c1node.sharedptn.TotalWorkTicks * nDay + c1node.sharedptn.TimeToWork(nTicksInDay);
         }
         public long WorkToTime(long workticks, bool bEarly_or_Late)
         {
@@ -1053,13 +1053,11 @@ namespace KZCalendar
             _CreateBorder(dateFrom0000);
             _CreateBorder(dateUntil0000);
             C1DayPattern newptn = _GetSharedC1DayPattern(_1DayPattern);
-            // The variable names are swapped: iternodeTo holds the start index and iternodeFrom
-            // the end index.
-            int iternodeTo = _GetFloorIndexFromTicks(dateFrom0000.Date.Ticks);
-            int iternodeFrom = _GetFloorIndexFromTicks(dateUntil0000.Date.Ticks);
-            for (; iternodeTo <= iternodeFrom; iternodeTo++)
+            int iternodeFrom = _GetFloorIndexFromTicks(dateFrom0000.Date.Ticks);
+            int iternodeUntil = _GetFloorIndexFromTicks(dateUntil0000.Date.Ticks);
+            for (; iternodeFrom <= iternodeUntil; iternodeFrom++)
             {
-                m_nodes[iternodeTo].sharedptn = newptn;
+                m_nodes[iternodeFrom].sharedptn = newptn;
             }
             if (bCallFinishOperation)
             {

@@ -12,14 +12,14 @@ namespace Privozo.IO
         {
             // Loading defaults to the ANSI encoding but saving uses the factory default. Pass the
             // encoding explicitly when a file must read back with the encoding it was written in.
-            StorageIO textIo = StorageIOFactory.GetStorageIO(pathname, encoding ?? AbstractStorageIO.GetAnsiEncoding());
-            textIo.LoadDataSet(pathname, ds);
+            StorageIO storageIo = StorageIOFactory.GetStorageIO(pathname, encoding ?? AbstractStorageIO.GetAnsiEncoding());
+            storageIo.LoadDataSet(pathname, ds);
         }
 
         internal static void SaveDataSet(string pathname, DataSet ds, Encoding? encoding = null)
         {
-            StorageIO textIo = StorageIOFactory.GetStorageIO(pathname, encoding ?? StorageIOFactory.GetDefaultEncoding());
-            textIo.SaveDataSet(pathname, ds);
+            StorageIO storageIo = StorageIOFactory.GetStorageIO(pathname, encoding ?? StorageIOFactory.GetDefaultEncoding());
+            storageIo.SaveDataSet(pathname, ds);
         }
 
         public static void SaveFolder(string destination, string sourceFolder)
@@ -27,8 +27,8 @@ namespace Privozo.IO
             // Folder packing copies the files byte for byte, so this encoding does not change
             // their contents.
             var encoding = Encoding.UTF8; // フォルダの場合は常にUTF8
-            StorageIO textIo = StorageIOFactory.GetStorageIO(destination, encoding);
-            textIo.SaveFolder(destination, sourceFolder);
+            StorageIO storageIo = StorageIOFactory.GetStorageIO(destination, encoding);
+            storageIo.SaveFolder(destination, sourceFolder);
         }
     }
 }

@@ -267,15 +267,15 @@ namespace Privozo.IO
         {
             System.Text.StringBuilder sb = new();
             // True only before the first column, so no comma is written ahead of it.
-            bool bComma = true;
+            bool bFirst = true;
             foreach (DataColumn col in table.Columns)
             {
-                if (!bComma)
+                if (!bFirst)
                 {
                     sb.Append(',');
                 }
                 sb.Append(MakeColumn(col.DataType, row[col.ColumnName]));
-                bComma = false;
+                bFirst = false;
             }
             return sb.ToString();
         }

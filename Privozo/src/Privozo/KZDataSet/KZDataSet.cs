@@ -11,7 +11,7 @@ public class KZDataSet
     /// is the order passed to CreateTables and the order of names returned, so a new table must be
     /// added here to exist in either.
     /// </summary>
-    private static readonly DefTable[] dft =
+    private static readonly DefTable[] dfts =
     [
         new DefA_WPNDEF(),
         new DefA_WPN(),
@@ -101,7 +101,7 @@ public class KZDataSet
     public static DataSet Create(string szDataSetName)
     {
         var ds = new DataSet(szDataSetName);
-        DefDataSet.CreateTables(ds, dft);
+        DefDataSet.CreateTables(ds, dfts);
         return ds;
     }
 
@@ -109,5 +109,5 @@ public class KZDataSet
     /// Builds a new list on every read, so changing it never affects the definitions.
     /// </summary>
     public static ICollection<string> TableNames =>
-        [.. dft.Select(static t => t.GetDEFTABLE().szTableName)];
+        [.. dfts.Select(static t => t.GetDEFTABLE().szTableName)];
 }

@@ -596,12 +596,12 @@ namespace Privozo.Network {
     /// joins as empty. Root "R", child "A" and grandchild "B" give "R/A/B".
     /// </summary>
     public static string GetPathString(KzTreeNode node, string delimiter) {
-      var codes = new List<string>();
+      var names = new List<string>();
       for (var nodeSeeker = node; nodeSeeker != null; nodeSeeker = nodeSeeker.Parent) {
-        codes.Add(nodeSeeker.S_DES);
+        names.Add(nodeSeeker.S_DES);
       }
-      codes.Reverse();
-      return string.Join(delimiter, codes);
+      names.Reverse();
+      return string.Join(delimiter, names);
     }
 
     /// <summary>
@@ -646,12 +646,12 @@ namespace Privozo.Network {
     /// "[A1]'Plan'/[B2]'Draw'".
     /// </summary>
     internal static string GetPathStringWithCodeAndDes(KzTreeNode node) {
-      var codes = new List<string>();
+      var segments = new List<string>();
       for (var nodeSeeker = node; nodeSeeker != null && nodeSeeker.Parent != null; nodeSeeker = nodeSeeker.Parent) {
-        codes.Add("[" + (string)nodeSeeker.S_CODE + "]'" + nodeSeeker.S_DES + "'");
+        segments.Add("[" + (string)nodeSeeker.S_CODE + "]'" + nodeSeeker.S_DES + "'");
       }
-      codes.Reverse();
-      return string.Join("/", codes);
+      segments.Reverse();
+      return string.Join("/", segments);
     }
   }
 }

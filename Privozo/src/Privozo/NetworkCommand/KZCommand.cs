@@ -84,8 +84,8 @@ public class KZCommand
 
     internal int GetDefaultWorkPattern()
     {
-        var sDefaultWorkPattern = UranUtil.GetPreference("DEFAULT_WORK_PATTERN", 0);
-        if (sDefaultWorkPattern == 1)
+        var nDefaultWorkPattern = UranUtil.GetPreference("DEFAULT_WORK_PATTERN", 0);
+        if (nDefaultWorkPattern == 1)
             return 0;
         return m_doc.BackgroundCalendarNumber;
     }
@@ -730,9 +730,9 @@ public class KZCommand
 
             // A resource bar moved to a leaf of another master takes that master's code. When the
             // codes match, only the leaf changes.
-            var nodeBarLevel = curNode.Parent;
-            var nodeMoveLevel = nodeDestination.Parent;
-            if (nodeBarLevel.S_CODE == nodeMoveLevel.S_CODE)
+            var nodeCurrentMaster = curNode.Parent;
+            var nodeDestinationMaster = nodeDestination.Parent;
+            if (nodeCurrentMaster.S_CODE == nodeDestinationMaster.S_CODE)
             {
                 _DetachFromTrees(actbar);
                 bar.SetTreeNode(treeid, nodeDestination);
@@ -742,7 +742,7 @@ public class KZCommand
                 return;
             }
 
-            ((Network.ResourceBar)bar).S_RES_CODE = nodeMoveLevel.S_CODE;
+            ((Network.ResourceBar)bar).S_RES_CODE = nodeDestinationMaster.S_CODE;
             _DetachFromTrees(actbar);
             bar.SetTreeNode(treeid, nodeDestination);
             _AttachToTrees(actbar);
@@ -1313,7 +1313,7 @@ public class KZCommand
             //
             // copy to A_WPN
             var tableWPN = docSrc.KZDataSet.Tables["A_WPN"];
-            tableWPNDEF = docDst.KZDataSet.Tables["A_WPN"];
+            var tableDstWPN = docDst.KZDataSet.Tables["A_WPN"];
             foreach (DataRow rowData in tableWPN.Rows)
             {
                 KZConvert.To(out iWNUM, rowData["WNUM"]);
@@ -1321,7 +1321,7 @@ public class KZCommand
                 // row's number.
                 if (iValue == iWNUM)
                 {
-                    newRow = tableWPNDEF.NewRow();
+                    newRow = tableDstWPN.NewRow();
                     KZConvert.To(out DateTime dtFrom, rowData["dateFrom"]);
                     KZConvert.To(out DateTime dtUntil, rowData["dateUntil"]);
                     KZConvert.To(out string? szTimeFrom, rowData["timeFrom"]);
@@ -1336,7 +1336,7 @@ public class KZCommand
                     KZConvert.ToDB(newRow, "timeUntil", szTimeUntil);
                     KZConvert.ToDB(newRow, "szDayOfWeek", szDayOfWeek);
                     KZConvert.ToDB(newRow, "szType", szType);
-                    tableWPNDEF.Rows.Add(newRow);
+                    tableDstWPN.Rows.Add(newRow);
                 }
             }
         }
@@ -1361,7 +1361,7 @@ public class KZCommand
             return true;
 
         var removingActivityBars = new List<Network.ActivityBar>();
-        var removingGroupNode = new List<Network.ActivityBar>();
+        var removingGroupBars = new List<Network.ActivityBar>();
 
         // store all activities attached in the destination view
         NODEPOSITION posSeek = default;
@@ -1373,11 +1373,11 @@ public class KZCommand
             foreach (var abar in nodeSeek.AbstractBars)
             {
                 if (abar.GetActivityBar().IsGroupBar)
-                    removingGroupNode.Add(abar.GetActivityBar());
+                    removingGroupBars.Add(abar.GetActivityBar());
                 else
                     removingActivityBars.Add(abar.GetActivityBar());
             }
-            foreach (var actBar in removingGroupNode)
+            foreach (var actBar in removingGroupBars)
                 DeleteActivityBar(actBar);
             nodeSeek = NextNode(ref posSeek);
         }
@@ -2347,15 +2347,15 @@ public class KZCommand
 
                 return accum;
             },
-            (DateTime[]? accum, DateTime[]? aBar) =>
+            (DateTime[]? accum, DateTime[]? childSpan) =>
             {
-                if (aBar != null)
+                if (childSpan != null)
                 {
                     if (accum == null)
-                        return [aBar[0], aBar[1]];
+                        return [childSpan[0], childSpan[1]];
 
-                    if (accum[0] > aBar[0]) accum[0] = aBar[0];
-                    if (accum[1] < aBar[1]) accum[1] = aBar[1];
+                    if (accum[0] > childSpan[0]) accum[0] = childSpan[0];
+                    if (accum[1] < childSpan[1]) accum[1] = childSpan[1];
                 }
 
                 return accum;

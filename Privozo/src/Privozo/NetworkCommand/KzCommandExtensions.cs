@@ -19,19 +19,19 @@ namespace Privozo.NetworkCommand
                 var nodes = parentNode.Nodes.ToLookup(n => n.IsGroupNode || n.AbstractBars.Count > 0);       // 下位に要素あり/なしでまずふるい分ける
                 var removedCount = 0;                                                                       // 消えた数
                 // Set to 1 when one empty row should survive; Skip(1) keeps the first of them.
-                var skipEven = 0;
+                var emptyRowsToKeep = 0;
                 // オプションに応じて、要素の無い行を1行だけ残す
                 // AtLeastAnyOneRowオプションの場合はバーのあるノードが、AtLeastAnyOneNodeオプションの場合は要素のあるノードが１個でもあれば残さない
                 if (options.HasFlag(EliminateEmptyRowsOptions.AtLeastAnyOneRow))
                 {
-                    skipEven = nodes[true].Any(n => n.AbstractBars.Count > 0) ? 0 : 1;
+                    emptyRowsToKeep = nodes[true].Any(n => n.AbstractBars.Count > 0) ? 0 : 1;
                 }
                 else if (options.HasFlag(EliminateEmptyRowsOptions.AtLeastAnyOneNode))
                 {
-                    skipEven = nodes[true].Any() ? 0 : 1;
+                    emptyRowsToKeep = nodes[true].Any() ? 0 : 1;
                 }
                 // 下位に要素が無いところを消す
-                foreach (var n in nodes[false].Skip(skipEven))
+                foreach (var n in nodes[false].Skip(emptyRowsToKeep))
                 {
                     // Removal only goes through nodes[false], so the lookup taken earlier stays
                     // valid.

@@ -142,10 +142,10 @@ namespace Privozo.NetworkCommand
 
                 // Under a root the last child is the unsorted group, so searches and insertions
                 // stop before it; for example a root with 4 children uses only positions 0 to 3.
-                int rind = (nodeNewParent.Parent == null) ?
+                int childLimit = (nodeNewParent.Parent == null) ?
                     nodeNewParent.NodesCount - 1 : nodeNewParent.NodesCount;
 
-                int index = this.Find(src, nodeNewParent, rind);
+                int index = this.Find(src, nodeNewParent, childLimit);
 
                 if (index >= 0)
                 {
@@ -154,7 +154,7 @@ namespace Privozo.NetworkCommand
                     continue;
                 }
 
-                int pos = rind;
+                int pos = childLimit;
                 // The caller's index applies only to the first node of the path and only inside
                 // the valid range; deeper nodes are appended.
                 if (i == 0 && 0 <= iIndexOfInsert && iIndexOfInsert < pos)
@@ -176,7 +176,7 @@ namespace Privozo.NetworkCommand
         }
 
         private int Find(KzTreeNode SourceNode,
-            KzTreeNode parent, int rd)
+            KzTreeNode parent, int childLimit)
         {
             // Merging matches only group nodes. Groups with an empty code match on description;
             // otherwise they match on code.
@@ -184,7 +184,7 @@ namespace Privozo.NetworkCommand
                 return -1;
 
             // find only group nodes
-            for (int i = 0; i < rd; i++)
+            for (int i = 0; i < childLimit; i++)
             {
                 KzTreeNode group = parent.Nodes[i];
                 if (!KZCommand.IsGroupNode(group))

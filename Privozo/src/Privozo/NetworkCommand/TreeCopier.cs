@@ -199,9 +199,9 @@ namespace Privozo.NetworkCommand
                     if (!copySrc.bCopyOnlyNodesOfBars || node.AbstractBars.Count != 0)
                     {
                         // 親からずっと傍系なので子部分から見ると新参者のノード
-                        List<KzTreeNode> pathSrub = KZCommand._DOCSGetReferenceNodePath(node, copySrc.nodeSource.Parent);
-                        arrayPathSubnodes.Add(pathSrub);
-                        arrayPathAll.Add(pathSrub);
+                        List<KzTreeNode> pathSubnode = KZCommand._DOCSGetReferenceNodePath(node, copySrc.nodeSource.Parent);
+                        arrayPathSubnodes.Add(pathSubnode);
+                        arrayPathAll.Add(pathSubnode);
                     }
                 }
             }

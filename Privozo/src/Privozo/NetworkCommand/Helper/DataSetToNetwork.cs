@@ -448,7 +448,7 @@ public class DataSetToNetwork
             if (!mapNODEIDToTreeNode.ContainsKey(storedNodeidOfRel)) continue;
 
             // 紐づけ先のノード
-            KzTreeNode rootNodeOfRel = mapNODEIDToTreeNode[storedNodeidOfRel];
+            KzTreeNode nodeOfRel = mapNODEIDToTreeNode[storedNodeidOfRel];
 
             UPString storedObjidOfRel = (UPString)KZConvert.To(typeof(UPString), aRow["S_STORED_OBJID"]);
             
@@ -479,7 +479,7 @@ public class DataSetToNetwork
                 // ignored.
                 if (bar.CanAttachToTreeNode(eTreeID))
                 {
-                    bar.SetTreeNode(eTreeID, rootNodeOfRel);
+                    bar.SetTreeNode(eTreeID, nodeOfRel);
                 }
             }
             else
@@ -491,7 +491,7 @@ public class DataSetToNetwork
                     ActivityBar ab = mapOBJIDToActivityBar[storedObjidOfRel];
                     if (ab.CanAttachToTreeNode(eTreeID))
                     {
-                        ab.SetTreeNode(eTreeID, rootNodeOfRel);
+                        ab.SetTreeNode(eTreeID, nodeOfRel);
                     }
                 }
             }

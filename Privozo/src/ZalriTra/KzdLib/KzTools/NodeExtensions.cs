@@ -65,13 +65,13 @@ namespace ZalriTra.KzdLib.KzTools
             return null;
         }
 
-        private static Func<KzTreeNode, TreePruning> makeDepthPruner(int maxDepth)
+        private static Func<KzTreeNode, TreePruning> makeDepthPruner(int maxLevel)
         {
             // Nodes above the limit are walked fully, nodes at the limit are yielded but not
             // entered, and deeper nodes are skipped.
             return node =>
-                (node.Level < maxDepth) ? TreePruning.NO_PRUNE :
-                (node.Level == maxDepth) ? TreePruning.NO_EXAMINE :
+                (node.Level < maxLevel) ? TreePruning.NO_PRUNE :
+                (node.Level == maxLevel) ? TreePruning.NO_EXAMINE :
                 TreePruning.NO_ENTER;
         }
 
